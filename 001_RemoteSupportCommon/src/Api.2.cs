@@ -2,6 +2,6 @@ namespace RemoteSupportCommon
 {
     public static class Api
     {
-        public static readonly string BaseUrl = "https://api.remote-help.example";
+        public static readonly string BaseUrl = System.Environment.GetEnvironmentVariable("REMOTESUPPORT_API_URL") ?? "https://api.remote-help.example";
     }
 }

@@ -1,6 +1,8 @@
+using Microsoft.Win32;
 using RemoteSupportCommon.Helpers;
 using System;
 using System.Text;
+using System.Windows.Forms;
 
 namespace RemoteSupportCommon.Messages
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 
@@ -12,6 +13,45 @@ namespace VpxNet
         private void* iter;
 
         private void Destroy() => ReleaseNative();
+
+        /// <summary>
+        /// Sets up a VP8 decoder in a context allocated with malloc; ReleaseNative frees it.
+        /// </summary>
+        public Decoder()
+        {
+            codec = (vpx_codec_ctx*)Module1.malloc((UIntPtr)sizeof(vpx_codec_ctx));
+            if (Module1.vpx_codec_dec_init_ver(codec, Module1.vpx_codec_vp8_dx(), null, IntPtr.Zero, Module1.VPX_DECODER_ABI_VERSION) != 0)
+            {
+                Module1.free(codec);
+                throw new InvalidOperationException("Cannot initialize the VP8 decoder");
+            }
+        }
+
+        /// <summary>
+        /// Takes the next frame of the last decoded packet and converts it from I420 to a Bitmap of
+        /// the frame's size, or returns null when there is none.
+        /// </summary>
+        public Bitmap DecodeNext()
+        {
+            vpx_image* image;
+            fixed (void** iterator = &iter)
+            {
+                image = Module1.vpx_codec_get_frame(codec, iterator);
+            }
+            if (image == null)
+            {
+                return null;
+            }
+
+            var bitmap = new Bitmap((int)image->d_w, (int)image->d_h, PixelFormat.Format32bppArgb);
+            BitmapData data = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+            Module1.I420ToARGB(image->plane_y, image->stride[0], image->plane_u, image->stride[1], image->plane_v, image->stride[2],
+                (byte*)data.Scan0, data.Stride, bitmap.Width, bitmap.Height);
+            bitmap.UnlockBits(data);
+
+            GC.KeepAlive(this);
+            return bitmap;
+        }
 
         /// <summary>
         /// The context is destroyed before its memory is freed. KeepAlive stops finalization during
