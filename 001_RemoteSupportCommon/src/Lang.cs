@@ -112,11 +112,11 @@ namespace RemoteSupportCommon
         private static IniData _getData(String isoLanguageName)
         {
             
-            var path = "langs\\lang." + isoLanguageName + ".ini";
+            var path = Path.Combine("langs", "lang." + isoLanguageName + ".ini");
             
             if (System.IO.File.Exists(path) == false)
             {
-                path = "langs\\lang.en.ini";
+                path = Path.Combine("langs", "lang.en.ini");
                 if (System.IO.File.Exists(path) == false)
                 {
                     return new IniData();
