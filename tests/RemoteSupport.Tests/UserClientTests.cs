@@ -90,6 +90,9 @@ namespace RemoteSupport.Tests
             string key = GlobalSettings.SignatureKey;
             Assert.False(await UserClient.UserLoginAsync(user, "wrong"));
             Assert.Equal(key, GlobalSettings.SignatureKey);
+            GlobalSettings.SignatureKey = "not the key";
+            Assert.Null(await UserClient.GetUserComputersAsync());
+            GlobalSettings.SignatureKey = key;
 
             Assert.True(await UserClient.LogoutAsync());
             // The server forgot the key: a signed call is refused, and so is an unsigned one.
