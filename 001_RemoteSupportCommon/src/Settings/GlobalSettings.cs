@@ -15,7 +15,7 @@ namespace RemoteSupportCommon.Settings
     {
         private const string MutexName = "307040D5-C2D3-4065-8388-5F6F8EDA226D";
         public static string DirectoryPath = "settings";
-        public static string FilePath = Path.Combine("settings", "global.ini");
+        public static string FilePath = Path.Combine(DirectoryPath, "global.ini");
 
         private static readonly ILog log = LogManager.GetLogger("GlobalSettings");
 
