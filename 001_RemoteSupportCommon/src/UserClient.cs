@@ -331,9 +331,8 @@ namespace RemoteSupportCommon
 
         /// <summary>
         /// Fetches the current user's info. On 401 it logs in as the machine and retries once with
-        /// the newly stored key. The retried response is not status-checked. Its body is
-        /// deserialized into userInfo and IsLoggedIn is set to true either way. Other non-401 error
-        /// statuses are treated the same way, since EnsureSuccessStatusCode is not called.
+        /// the newly stored key. An error status on the final response throws into the catch below,
+        /// leaving userInfo and IsLoggedIn unchanged.
         /// </summary>
         public static async Task RefreshUserInfoAsync()
         {
@@ -352,6 +351,7 @@ namespace RemoteSupportCommon
                     }
                     response = await client.SendAsync(CreateSignedMessage(HttpMethod.Get, $"{Api.BaseUrl}/userinfo"));
                 }
+                response.EnsureSuccessStatusCode();
                 string content = await response.Content.ReadAsStringAsync();
                 // A body that fails to parse throws into the catch below, and IsLoggedIn is then
                 // left unchanged.

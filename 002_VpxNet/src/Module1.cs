@@ -409,7 +409,7 @@ internal partial class Module1
                             IntPtr reallocPtr = Marshal.ReAllocHGlobal(new IntPtr((void*)voidPtr1), new IntPtr((int)*__pexit_list_size * 4 + 8));
                             voidPtr2 = (delegate*<void>*)((byte*)reallocPtr.ToPointer() + (int)num1);
                             voidPtr1 = (delegate*<void>*)reallocPtr.ToPointer();
-                            *__pexit_list_size = *__pexit_list_size + 4U;
+                            *__pexit_list_size = *__pexit_list_size + 2U;
                         }
                     }
                     *voidPtr2 = func;

@@ -34,6 +34,7 @@ namespace RemoteSupport.Tests
             ["clipboard and sharer info"] = new GenericMessage[]
             {
                 new ClipboardMessage("copied text, ünïcode"),
+                new ClipboardMessage(new string('é', 40000)),
                 new SharerInfoMessage((SharerInfoMessageType)1, Guid.NewGuid(), "OS=Linux"),
             },
             ["status"] = new GenericMessage[]
@@ -53,7 +54,7 @@ namespace RemoteSupport.Tests
             ["password"] = new GenericMessage[] { new ValidatePasswordMessage(true, false, Guid.NewGuid(), "guess") },
             ["video quality"] = new GenericMessage[] { new VideoQualityMessage(VideoQualityMessage.VideoQuality.High) },
             ["trial"] = new GenericMessage[] { new LicenseIsTrialMessage(12) },
-            ["memory dump"] = new GenericMessage[] { new MemoryDumpMessage("api-key"), new MemoryDumpResponseMessage("dump contents") },
+            ["memory dump"] = new GenericMessage[] { new MemoryDumpMessage("api-key"), new MemoryDumpResponseMessage("dump contents"), new MemoryDumpResponseMessage(new string('x', 70000)) },
         };
 
         public static IEnumerable<object[]> GroupNames => Groups.Keys.Select(name => new object[] { name });

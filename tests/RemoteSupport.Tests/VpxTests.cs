@@ -64,10 +64,14 @@ namespace RemoteSupport.Tests
         }
 
         [Fact]
-        public void UnusedCodecsAreDisposed()
+        public void UnusedCodecsAreDisposedEvenTwice()
         {
-            new Decoder().Dispose();
-            new Encoder(32, 32, (data, length) => { }).Dispose();
+            var decoder = new Decoder();
+            var encoder = new Encoder(32, 32, (data, length) => { });
+            decoder.Dispose();
+            encoder.Dispose();
+            decoder.Dispose();
+            encoder.Dispose();
         }
     }
 }

@@ -41,7 +41,7 @@ namespace RemoteSupportCommon.Messages
 
         public static GenericMessage GetMessage(byte[] message)
         {
-            int tmpLength = message[6] * 256 + message[7];
+            int tmpLength = BitConverter.ToInt32(message, 2) - 8;
             return new MemoryDumpResponseMessage(Encoding.UTF8.GetString(message, 8, tmpLength));
         }
     }

@@ -314,7 +314,7 @@ namespace RemoteSupportCommon.Messages
 
         public static GenericMessage GetMessage(byte[] message)
         {
-            int lengthContent = message[6] * 256 + message[7];
+            int lengthContent = BitConverter.ToInt32(message, 2) - 8;
             return new ClipboardMessage(Encoding.UTF8.GetString(message, 8, lengthContent));
         }
     }

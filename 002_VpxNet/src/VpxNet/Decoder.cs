@@ -55,13 +55,14 @@ namespace VpxNet
 
         /// <summary>
         /// The context is destroyed before its memory is freed. KeepAlive stops finalization during
-        /// the native calls.
+        /// the native calls. The pointer is cleared so that a second Dispose frees nothing.
         /// </summary>
         private unsafe void ReleaseNative()
         {
-
+            if (codec == null) return;
             Module1.vpx_codec_destroy(codec);
             Module1.free(codec);
+            codec = null;
 
             GC.KeepAlive(this);
         }

@@ -78,13 +78,17 @@ namespace VpxNet
 
         /// <summary>
         /// Frees the image buffer, then destroys the codec context before freeing its memory.
-        /// KeepAlive stops finalization during these native calls.
+        /// KeepAlive stops finalization during these native calls. The pointers are cleared so
+        /// that a second Dispose frees nothing.
         /// </summary>
         private unsafe void ReleaseNative()
         {
+            if (codec == null) return;
             Module1.vpx_img_free(vpximage);
             Module1.vpx_codec_destroy(codec);
             Module1.free(codec);
+            codec = null;
+            vpximage = null;
 
             GC.KeepAlive(this);
         }
