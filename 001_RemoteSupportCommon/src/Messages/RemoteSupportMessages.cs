@@ -46,7 +46,7 @@ namespace RemoteSupportCommon.Messages
 
             byte[] rawMessage = new byte[lengthMessage];
 
-            rawMessage[1] = (byte)0x17;
+            rawMessage[1] = (byte)MessageType.ViewerConnection;
             Buffer.BlockCopy(BitConverter.GetBytes(lengthMessage), 0, rawMessage, 2, 4);
 
             rawMessage[6] = (byte)2;
@@ -140,7 +140,7 @@ namespace RemoteSupportCommon.Messages
 
             byte[] rawMessage = new byte[length];
 
-            rawMessage[1] = (byte)0x15;
+            rawMessage[1] = (byte)MessageType.SendCommand;
             Buffer.BlockCopy(BitConverter.GetBytes(length), 0, rawMessage, 2, 4);
 
             rawMessage[6] = (byte)Command;
@@ -181,7 +181,7 @@ namespace RemoteSupportCommon.Messages
         {
             int length = 6;
             byte[] rawMessage = new byte[length];
-            rawMessage[1] = (byte)0x14;
+            rawMessage[1] = (byte)MessageType.NoViewerLeft;
             Buffer.BlockCopy(BitConverter.GetBytes(length), 0, rawMessage, 2, 4);
             return rawMessage;
         }
@@ -205,7 +205,7 @@ namespace RemoteSupportCommon.Messages
         {
             int length = 6;
             byte[] rawMessage = new byte[length];
-            rawMessage[1] = (byte)0x13;
+            rawMessage[1] = (byte)MessageType.ChangeMonitor;
             Buffer.BlockCopy(BitConverter.GetBytes(length), 0, rawMessage, 2, 4);
 
             return rawMessage;
@@ -237,7 +237,7 @@ namespace RemoteSupportCommon.Messages
         {
             int length = 6;
             byte[] rawMessage = new byte[length];
-            rawMessage[1] = (byte)0x16;
+            rawMessage[1] = (byte)MessageType.CannotCaptureSession;
             Buffer.BlockCopy(BitConverter.GetBytes(length), 0, rawMessage, 2, 4);
 
             return rawMessage;
@@ -270,7 +270,7 @@ namespace RemoteSupportCommon.Messages
         {
             int length = 6;
             byte[] rawMessage = new byte[length];
-            rawMessage[1] = (byte)0x11;
+            rawMessage[1] = (byte)MessageType.SharerHasLeft;
             Buffer.BlockCopy(BitConverter.GetBytes(length), 0, rawMessage, 2, 4);
 
             return rawMessage;
@@ -301,7 +301,7 @@ namespace RemoteSupportCommon.Messages
 
             byte[] rawMessage = new byte[lengthMessage];
 
-            rawMessage[1] = (byte)0x0E;
+            rawMessage[1] = (byte)MessageType.ClipboardChanged;
             Buffer.BlockCopy(BitConverter.GetBytes(lengthMessage), 0, rawMessage, 2, 4);
 
             rawMessage[6] = (byte)(bytesContent.Length / 256);
@@ -371,7 +371,7 @@ namespace RemoteSupportCommon.Messages
 
             byte[] rawMessage = new byte[lengthMessage];
 
-            rawMessage[1] = (byte)0x12;
+            rawMessage[1] = (byte)MessageType.SharerSessionSwitch;
             Buffer.BlockCopy(BitConverter.GetBytes(lengthMessage), 0, rawMessage, 2, 4);
             rawMessage[6] = (byte)Reason;
 
@@ -397,7 +397,7 @@ namespace RemoteSupportCommon.Messages
         {
             int length = 7;
             byte[] rawMessage = new byte[length];
-            rawMessage[1] = (byte)0x43;
+            rawMessage[1] = (byte)MessageType.UnattendedIncomingSession;
             Buffer.BlockCopy(BitConverter.GetBytes(length), 0, rawMessage, 2, 4);
             rawMessage[6] = 2;
             return rawMessage;
@@ -427,7 +427,7 @@ namespace RemoteSupportCommon.Messages
         {
             int length = 7;
             byte[] rawMessage = new byte[length];
-            rawMessage[1] = (byte)0x42;
+            rawMessage[1] = (byte)MessageType.UnattendedKeepAlive;
             Buffer.BlockCopy(BitConverter.GetBytes(length), 0, rawMessage, 2, 4);
             rawMessage[6] = 2;
             return rawMessage;
@@ -465,7 +465,7 @@ namespace RemoteSupportCommon.Messages
 
             byte[] rawMessage = new byte[lengthMessage];
 
-            rawMessage[1] = (byte)0x41;
+            rawMessage[1] = (byte)MessageType.UnattendedInitialization;
             Buffer.BlockCopy(BitConverter.GetBytes(lengthMessage), 0, rawMessage, 2, 4);
             rawMessage[6] = 2;
 
@@ -520,7 +520,7 @@ namespace RemoteSupportCommon.Messages
 
             byte[] rawMessage = new byte[length];
 
-            rawMessage[1] = (byte)0x0F;
+            rawMessage[1] = (byte)MessageType.MouseInput;
             Buffer.BlockCopy(BitConverter.GetBytes(length), 0, rawMessage, 2, 4);
             rawMessage[6] = Action;
             Buffer.BlockCopy(BitConverter.GetBytes(ViewerPourcentageWidth), 0, rawMessage, 7, 4);
@@ -561,7 +561,7 @@ namespace RemoteSupportCommon.Messages
 
             byte[] rawMessage = new byte[lengthMessage];
 
-            rawMessage[1] = (byte)0x0D;
+            rawMessage[1] = (byte)MessageType.SharerMouse;
             Buffer.BlockCopy(BitConverter.GetBytes(lengthMessage), 0, rawMessage, 2, 4);
             rawMessage[6] = (byte)CursorType;
             byte[] widthBytes = BitConverter.GetBytes(PourcentageWidth);
@@ -647,7 +647,7 @@ namespace RemoteSupportCommon.Messages
 
             byte[] rawMessage = new byte[lengthMessage];
 
-            rawMessage[1] = (byte)0x0A;
+            rawMessage[1] = (byte)MessageType.CannotConnect;
             Buffer.BlockCopy(BitConverter.GetBytes(lengthMessage), 0, rawMessage, 2, 4);
             rawMessage[6] = (byte)Reason;
 
@@ -685,7 +685,7 @@ namespace RemoteSupportCommon.Messages
 
             byte[] rawMessage = new byte[lengthMessage];
 
-            rawMessage[1] = (byte)0x0C;
+            rawMessage[1] = (byte)MessageType.SharerInfo;
             Buffer.BlockCopy(BitConverter.GetBytes(lengthMessage), 0, rawMessage, 2, 4);
             rawMessage[6] = (byte)SharerInfoMessageType;
 
@@ -736,7 +736,7 @@ namespace RemoteSupportCommon.Messages
 
             byte[] rawMessage = new byte[lengthMessage];
 
-            rawMessage[1] = (byte)0x01;
+            rawMessage[1] = (byte)MessageType.SharerConnection;
             Buffer.BlockCopy(BitConverter.GetBytes(lengthMessage), 0, rawMessage, 2, 4);
             rawMessage[6] = (byte)2;
             rawMessage[7] = (byte)(IsUnattended ? 1 : 0);
