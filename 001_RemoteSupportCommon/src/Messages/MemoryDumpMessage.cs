@@ -41,8 +41,8 @@ namespace RemoteSupportCommon.Messages
 
         public static GenericMessage GetMessage(byte[] message)
         {
-            int tmpLength = message[6] * 256 + message[7];
-            return new MemoryDumpMessage(Encoding.UTF8.GetString(message, 8, tmpLength));
+            int apiKeyLength = message[6] * 256 + message[7];
+            return new MemoryDumpMessage(Encoding.UTF8.GetString(message, 8, apiKeyLength));
         }
     }
 }

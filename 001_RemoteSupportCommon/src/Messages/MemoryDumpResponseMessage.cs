@@ -41,8 +41,8 @@ namespace RemoteSupportCommon.Messages
 
         public static GenericMessage GetMessage(byte[] message)
         {
-            int tmpLength = BitConverter.ToInt32(message, 2) - 8;
-            return new MemoryDumpResponseMessage(Encoding.UTF8.GetString(message, 8, tmpLength));
+            int dumpLength = BitConverter.ToInt32(message, 2) - 8;
+            return new MemoryDumpResponseMessage(Encoding.UTF8.GetString(message, 8, dumpLength));
         }
     }
 }

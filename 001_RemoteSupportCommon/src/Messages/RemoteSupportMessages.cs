@@ -49,7 +49,7 @@ namespace RemoteSupportCommon.Messages
             rawMessage[1] = (byte)MessageType.ViewerConnection;
             Buffer.BlockCopy(BitConverter.GetBytes(lengthMessage), 0, rawMessage, 2, 4);
 
-            rawMessage[6] = (byte)2;
+            rawMessage[6] = 2;
 
             rawMessage[7] = (byte)(bytesRoomId.Length / 256);
             rawMessage[8] = (byte)(bytesRoomId.Length % 256);
@@ -576,10 +576,10 @@ namespace RemoteSupportCommon.Messages
         public static GenericMessage GetMessage(byte[] message)
         {
             byte cursorType = message[6];
-            float PourcentageWidth = BitConverter.ToSingle(message, 7);
-            float PourcentageHeight = BitConverter.ToSingle(message, 11);
+            float pourcentageWidth = BitConverter.ToSingle(message, 7);
+            float pourcentageHeight = BitConverter.ToSingle(message, 11);
 
-            return new SharerMouseMessage((CursorType)cursorType, PourcentageWidth, PourcentageHeight);
+            return new SharerMouseMessage((CursorType)cursorType, pourcentageWidth, pourcentageHeight);
         }
     }
 
@@ -738,7 +738,7 @@ namespace RemoteSupportCommon.Messages
 
             rawMessage[1] = (byte)MessageType.SharerConnection;
             Buffer.BlockCopy(BitConverter.GetBytes(lengthMessage), 0, rawMessage, 2, 4);
-            rawMessage[6] = (byte)2;
+            rawMessage[6] = 2;
             rawMessage[7] = (byte)(IsUnattended ? 1 : 0);
 
             rawMessage[8] = (byte)(bytesUser.Length / 256);
@@ -755,7 +755,7 @@ namespace RemoteSupportCommon.Messages
 
         public static GenericMessage GetMessage(byte[] message)
         {
-            bool isUnattended = (message[7] == 1) ? true : false;
+            bool isUnattended = message[7] == 1;
 
             int lengthUser = message[8] * 256 + message[9];
             string user = Encoding.UTF8.GetString(message, 12, lengthUser);

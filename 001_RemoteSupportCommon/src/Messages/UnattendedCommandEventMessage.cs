@@ -59,7 +59,7 @@ namespace RemoteSupportCommon.Messages
             rawMessage[1] = (byte)MessageType.UnattendedCommandEvent;
             Buffer.BlockCopy(BitConverter.GetBytes(messageSize), 0, rawMessage, 2, 4);
             rawMessage[6] = 2;
-            rawMessage[8] = (byte)(TextType);
+            rawMessage[8] = (byte)TextType;
             rawMessage[9] = (byte)(clientIdBytes.Length / 256);
             rawMessage[10] = (byte)(clientIdBytes.Length % 256);
             rawMessage[11] = (byte)(textBytes.Length / 256);

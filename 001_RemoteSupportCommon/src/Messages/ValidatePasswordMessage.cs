@@ -28,35 +28,35 @@ namespace RemoteSupportCommon.Messages
 
         public override byte[] GetRawMessage()
         {
-            byte[] tmpData = System.Text.Encoding.UTF8.GetBytes(ViewerGivenPassword);
-            int messsageSize = 8 + 16 + 2 + tmpData.Length;
-            byte[] rawMessage = new byte[messsageSize];
+            byte[] passwordBytes = Encoding.UTF8.GetBytes(ViewerGivenPassword);
+            int messageSize = 8 + 16 + 2 + passwordBytes.Length;
+            byte[] rawMessage = new byte[messageSize];
 
             rawMessage[1] = (byte)MessageType.ValidatePassword;
-            Buffer.BlockCopy(BitConverter.GetBytes(messsageSize), 0, rawMessage, 2, 4);
+            Buffer.BlockCopy(BitConverter.GetBytes(messageSize), 0, rawMessage, 2, 4);
             rawMessage[6] = (byte)(isValidationAnswer  ? 0x01 : 0);
             rawMessage[7] = (byte)(IsValidPassword     ? 0x01 : 0);
-            rawMessage[8] = (byte)(tmpData.Length / 256);
-            rawMessage[9] = (byte)(tmpData.Length % 256);
+            rawMessage[8] = (byte)(passwordBytes.Length / 256);
+            rawMessage[9] = (byte)(passwordBytes.Length % 256);
 
-            Buffer.BlockCopy((UniqueId.ToByteArray()), 0, rawMessage, 10, 16);
+            Buffer.BlockCopy(UniqueId.ToByteArray(), 0, rawMessage, 10, 16);
 
-            Buffer.BlockCopy(tmpData, 0, rawMessage, 26, tmpData.Length);
+            Buffer.BlockCopy(passwordBytes, 0, rawMessage, 26, passwordBytes.Length);
             return rawMessage;
         }
 
         public static GenericMessage GetMessage(byte[] message)
         {
-            bool tmpValidattionMessage = message[6] == 0x01;
-            bool tmpIsValidPassword = message[7] == 0x01;
-            byte[] uniqueId = new byte[16];
-            Buffer.BlockCopy(message, 10, uniqueId, 0, 16);
-              Guid tmpUniqueId = new Guid(uniqueId);
+            bool isValidationAnswer = message[6] == 0x01;
+            bool isValidPassword = message[7] == 0x01;
+            byte[] uniqueIdBytes = new byte[16];
+            Buffer.BlockCopy(message, 10, uniqueIdBytes, 0, 16);
+            Guid uniqueId = new Guid(uniqueIdBytes);
 
-            int tmpLength = message[8] * 256 + message[9];
-            var tmpViewerGivenPassword = Encoding.UTF8.GetString(message, 26, tmpLength);
+            int passwordLength = message[8] * 256 + message[9];
+            var viewerGivenPassword = Encoding.UTF8.GetString(message, 26, passwordLength);
 
-            return new ValidatePasswordMessage(tmpValidattionMessage, tmpIsValidPassword, tmpUniqueId, tmpViewerGivenPassword);
+            return new ValidatePasswordMessage(isValidationAnswer, isValidPassword, uniqueId, viewerGivenPassword);
         }
     }
 }
