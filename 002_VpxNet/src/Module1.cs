@@ -106,21 +106,21 @@ internal partial class Module1
     [SecuritySafeCritical]
     internal static unsafe int DoNothing(void* cookie)
     {
-        GC.KeepAlive((object)int.MaxValue);
+        GC.KeepAlive(int.MaxValue);
         return 0;
     }
     [SecuritySafeCritical]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool NeedsInitialization() => Module1.un() && !Module1.pj || Module1.uo() && !Module1.pq && Module1.__scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized;
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool NeedsUninitialization() => Module1.ph;
-    internal static void ClearAppDomainRegistered() => Module1.pl = 0U;
-    internal static void ClearUninitializeGuard() => Module1.pf = 0;
-    internal static void ClearStartupFlag() => Module1.po = false;
-    internal static void ResetVtablesProgress() => Module1.pp = e.Progress.NotStarted;
-    internal static void ResetNativeProgress() => Module1.pm = e.Progress.NotStarted;
-    internal static void ResetPerProcessProgress() => Module1.pd = e.Progress.NotStarted;
-    internal static void ResetPerAppDomainProgress() => Module1.pg = e.Progress.NotStarted;
+    internal static bool NeedsUninitialization() => Module1.UninitializationNeeded;
+    internal static void ClearAppDomainRegistered() => Module1.AppDomainRegistered = 0U;
+    internal static void ClearUninitializeGuard() => Module1.UninitializeGuard = 0;
+    internal static void ClearStartupFlag() => Module1.StartupFlag = false;
+    internal static void ResetVtablesProgress() => Module1.VtablesProgress = e.Progress.NotStarted;
+    internal static void ResetNativeProgress() => Module1.NativeProgress = e.Progress.NotStarted;
+    internal static void ResetPerProcessProgress() => Module1.PerProcessProgress = e.Progress.NotStarted;
+    internal static void ResetPerAppDomainProgress() => Module1.PerAppDomainProgress = e.Progress.NotStarted;
     [SecuritySafeCritical]
     internal static unsafe void InitializeDefaultAppDomain(e.LanguageSupport* modulePointer)
     {
@@ -141,15 +141,15 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe int UninitializeDefaultDomain(void* cookie)
     {
-        // The native runtime is only shut down if pn marks it as started. Resetting the state
-        // afterwards lets start-up run again.
+        // The native runtime is only shut down if NativeStarted marks it as started. Resetting the
+        // state afterwards lets start-up run again.
         Module1._exit_callback();
         Module1.pj = false;
-        if (Module1.pn)
+        if (Module1.NativeStarted)
         {
             Module1._cexit();
             Module1.__scrt_current_native_startup_state = __scrt_native_startup_state.uninitialized;
-            Module1.pn = false;
+            Module1.NativeStarted = false;
         }
         Module1.pq = false;
         return 0;
@@ -159,13 +159,13 @@ internal partial class Module1
     [SecurityCritical]
     internal static void DomainUnload(object A_0, EventArgs A_1)
     {
-        // Runs at most once: skipped unless pl is set, and the exchange on pf lets only the first
-        // caller through.
-        if (Module1.pl == 0U || Interlocked.Exchange(ref Module1.pf, 1) != 0)
+        // Runs at most once: skipped unless AppDomainRegistered is set, and the exchange on
+        // UninitializeGuard lets only the first caller through.
+        if (Module1.AppDomainRegistered == 0U || Interlocked.Exchange(ref Module1.UninitializeGuard, 1) != 0)
             return;
-        // Per-domain exit callbacks always run. Only the caller that brings pk to zero also runs
-        // vj(), and only after them.
-        bool flag = Interlocked.Decrement(ref Module1.pk) == 0;
+        // Per-domain exit callbacks always run. Only the caller that brings AppDomainCount to zero
+        // also runs vj(), and only after them.
+        bool flag = Interlocked.Decrement(ref Module1.AppDomainCount) == 0;
         Module1.UninitializeAppDomain();
         if (!flag)
             return;
@@ -178,9 +178,9 @@ internal partial class Module1
     {
         try
         {
-            // Undoes the pk increment made in InitializeLanguageSupport, in the same order as
-            // DomainUnload.
-            bool flag = Interlocked.Decrement(ref Module1.pk) == 0;
+            // Undoes the AppDomainCount increment made in InitializeLanguageSupport, in the same
+            // order as DomainUnload.
+            bool flag = Interlocked.Decrement(ref Module1.AppDomainCount) == 0;
             Module1.UninitializeAppDomain();
             if (!flag)
                 return;
@@ -220,7 +220,7 @@ internal partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref Module1.pk);
+                Interlocked.Increment(ref Module1.AppDomainCount);
                 registered = true;
             }
             Module1.vg(modulePointer);
@@ -248,7 +248,7 @@ internal partial class Module1
     {
         IntPtr target = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)target;
-        gcHandle.Target = (object)text;
+        gcHandle.Target = text;
         return handle;
     }
     [SecurityCritical]
@@ -266,7 +266,7 @@ internal partial class Module1
     internal static unsafe dp* AllocateHandle(dp* handle)
     {
         // The handle starts with a null target; SetHandleText fills it in later.
-        IntPtr intPtr = (IntPtr)GCHandle.Alloc((object)null);
+        IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
         *(int*)handle = (int)intPtr;
         return handle;
     }
@@ -274,24 +274,24 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe ValueType GetLockHandle()
     {
-        if (Module1.qd != null)
+        if (Module1.LockHandle != null)
         {
-            IntPtr target = new IntPtr(Module1.qd);
-            return (ValueType)GCHandle.FromIntPtr(target);
+            IntPtr target = new IntPtr(Module1.LockHandle);
+            return GCHandle.FromIntPtr(target);
         }
-        return (ValueType)null;
+        return null;
     }
     [DebuggerStepThrough]
     [SecurityCritical]
     internal static unsafe void SetLockObject(object value)
     {
-        Module1.qd = 0;
+        Module1.LockHandle = 0;
         Module1.vv(value);
     }
     [SecurityCritical]
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool IsLockInitialized() => Module1.vw() != null;
+    internal static bool IsLockInitialized() => Module1.GetLockObject() != null;
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static void AddLockReference()
@@ -301,26 +301,26 @@ internal partial class Module1
         if (!Module1.IsLockInitialized())
         {
             Module1.SetLockObject(new object());
-            Module1.qe = 0;
+            Module1.LockReferenceCount = 0;
         }
-        ++Module1.qe;
+        ++Module1.LockReferenceCount;
     }
     [DebuggerStepThrough]
     [SecurityCritical]
     internal static void RemoveLockReference()
     {
-        --Module1.qe;
+        --Module1.LockReferenceCount;
         // Only the last release calls vx().
-        if (Module1.qe != 0)
+        if (Module1.LockReferenceCount != 0)
             return;
         Module1.vx();
     }
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static void EnterLock() => Monitor.Enter(Module1.vw());
+    internal static void EnterLock() => Monitor.Enter(Module1.GetLockObject());
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static void ExitLock() => Monitor.Exit(Module1.vw());
+    internal static void ExitLock() => Monitor.Exit(Module1.GetLockObject());
     [SecurityCritical]
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -443,9 +443,9 @@ internal partial class Module1
         {
             // 128 bytes hold 32 four-byte entries. Begin equal to end means the table is empty.
             IntPtr pv = Marshal.AllocHGlobal(128);
-            Module1.qb = (delegate*<void>*)Module1.EncodePointer(pv.ToPointer());
-            Module1.qf = Module1.qb;
-            Module1.qc = 32U;
+            Module1.__onexitbegin_m = (delegate*<void>*)Module1.EncodePointer(pv.ToPointer());
+            Module1.__onexitend_m = Module1.__onexitbegin_m;
+            Module1.__exit_list_size_m = 32U;
             num = 1;
         }
         return num;
