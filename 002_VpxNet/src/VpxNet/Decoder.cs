@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 
 namespace VpxNet
 {
@@ -84,16 +83,9 @@ namespace VpxNet
             return DecodeNext();
         }
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
-            if (disposing)
-            {
-                ReleaseNative();
-            }
-            else
-            {
-                ReleaseNative();
-            }
+            ReleaseNative();
         }
         public void Dispose()
         {

@@ -93,16 +93,9 @@ namespace VpxNet
             GC.KeepAlive(this);
         }
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
-            if (disposing)
-            {
-                ReleaseNative();
-            }
-            else
-            {
-                ReleaseNative();
-            }
+            ReleaseNative();
         }
         public void Dispose()
         {
